@@ -1,0 +1,7 @@
+namespace MideZa.Connectors.Model.Citrix.StoreFront.OS.Factory
+{
+    public interface ISpecificOSFactory
+    {
+        ISpecificOS Create(SupportedOS supportedOS);
+    }
+}

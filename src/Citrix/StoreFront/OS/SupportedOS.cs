@@ -1,0 +1,8 @@
+namespace MideZa.Connectors.Model.Citrix.StoreFront.OS
+{
+    public enum SupportedOS
+    {
+        Windows,
+        Linux
+    }
+}

@@ -1,0 +1,4 @@
+namespace MideZa.Connectors.Interfaces
+{
+    public delegate void StateChangedEventHandler(object sender, ConnectorState oldState, ConnectorState newState);
+}

@@ -1,0 +1,8 @@
+using MideZa.Connectors.Interfaces;
+
+namespace MideZa.Connectors.Model.RDP.Interfaces
+{
+    public interface IRDPConnector : IConnector
+    {
+    }
+}

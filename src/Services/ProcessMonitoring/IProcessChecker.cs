@@ -1,0 +1,7 @@
+namespace MideZa.Connectors.Services.ProcessMonitoring
+{
+    public interface IProcessChecker
+    {
+        bool GetProcessStatus(int timeout);
+    }
+}
