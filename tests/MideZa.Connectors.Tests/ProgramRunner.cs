@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using MideZa.Connectors.Model;
 using Xunit;
@@ -18,6 +19,19 @@ namespace MideZa.Connectors.Tests
             int code = Program.Run(args, writer);
             output = writer.ToString();
             return code;
+        }
+
+        /// <summary>
+        /// A file of the repository, such as a stand-in under stubs/.
+        /// </summary>
+        public static string RepositoryFile(string relativePath)
+        {
+            var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(folder.FullName, "stubs")))
+            {
+                folder = folder.Parent;
+            }
+            return Path.Combine(folder.FullName, relativePath);
         }
     }
 }

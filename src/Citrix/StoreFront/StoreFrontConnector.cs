@@ -115,7 +115,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
                 State = ConnectorState.Publishing;
 
                 Logger.Log("Available resources:\r\n");
-                availableResources.ForEach(r => Logger.Log(r.Title ?? "<null>"));
+                availableResources.ForEach(r => Logger.Log(r.StorewebTitle ?? "<null>"));
                 Logger.Log("Available recources have been displayed");
 
                 State = ConnectorState.Completed;
