@@ -233,8 +233,13 @@ namespace StoreFrontServer
                 "</Requirements></AuthenticationRequirements></AuthenticateResponse>");
         }
 
+        /// <summary>
+        /// Each connection carries one request: the listener may drop a kept-alive connection that
+        /// the client still means to reuse.
+        /// </summary>
         private static void Write(HttpListenerResponse response, int status, string contentType, string body)
         {
+            response.KeepAlive = false;
             byte[] data = Encoding.UTF8.GetBytes(status == 200 ? "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + body : body);
             response.StatusCode = status;
             response.ContentType = contentType;
