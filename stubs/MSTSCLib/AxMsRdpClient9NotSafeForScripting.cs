@@ -93,15 +93,17 @@ namespace AxMSTSCLib
                     OnLoginComplete?.Invoke(this, EventArgs.Empty);
                 });
 
+                var buffer = new byte[256];
                 try
                 {
-                    var buffer = new byte[256];
                     while (client.GetStream().Read(buffer, 0, buffer.Length) > 0)
                     {
+                        // What the host sends is dropped: only the end of the connection counts.
                     }
                 }
                 catch (IOException)
                 {
+                    // A reset connection has ended too.
                 }
             }
 
