@@ -41,12 +41,7 @@ namespace MideZa.Connectors.Tests
         [Fact]
         public void RefusedConnectionEndsInLogonError()
         {
-            var unused = new TcpListener(IPAddress.Loopback, 0);
-            unused.Start();
-            int port = ((IPEndPoint)unused.LocalEndpoint).Port;
-            unused.Stop();
-
-            int code = ProgramRunner.Run(out string output, "RDP", "/server", "127.0.0.1:" + port, "/user", "jdoe", "/invisible");
+            int code = ProgramRunner.Run(out string output, "RDP", "/server", "127.0.0.1:" + ProgramRunner.FreePort(), "/user", "jdoe", "/invisible");
 
             Assert.Equal((int)ResultCode.Rdp_LogonError, code);
             Assert.Equal(new[] { "Initializing", "Connecting", "DisconnectedDirty", "Disposed" }, States(output));

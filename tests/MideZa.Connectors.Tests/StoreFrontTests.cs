@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using MideZa.Connectors.Services.Errors;
 using StoreFrontServer;
 using Xunit;
@@ -19,12 +17,7 @@ namespace MideZa.Connectors.Tests
 
         public StoreFrontTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            _server = new Server(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
+            _server = new Server(ProgramRunner.FreePort(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store.xml"));
             _server.Start();
             Environment.SetEnvironmentVariable("ICA_DOWNLOAD_PATH", _downloads);
         }
