@@ -60,6 +60,15 @@ namespace MideZa.Connectors.Tests
         }
 
         [Fact]
+        public void TokenReplyWithoutDeclarationIsRead()
+        {
+            var token = _parser.ParseToken("<requesttokenresponse xmlns=\"http://citrix.com/delivery-services/1-0/auth/requesttokenresponse\">" +
+                "<for-service>Store</for-service><token>t1</token></requesttokenresponse>");
+
+            Assert.Equal(new[] { "Store", "t1" }, new[] { token.Service, token.Token });
+        }
+
+        [Fact]
         public void ResourcesWithoutLaunchAddressAreDropped()
         {
             var resources = _parser.ParseResources("<resources><resource><id>a</id><title>A</title></resource>" +

@@ -67,16 +67,17 @@ namespace MideZa.Connectors.Tests
             Assert.Equal("MideZa RDP Connection - rdhost jdoe", control.ConnectionWindowText);
             Assert.Equal(new[] { 800, 600, 16 }, new[] { control.DesktopWidth, control.DesktopHeight, control.ColorDepth });
             Assert.Equal(new[] { 805, 605 }, new[] { control.ConnectionWindowWidth, control.ConnectionWindowHeight });
-            Assert.Equal(new uint[] { 1, 2 }, new[] { control.TransportSettings4.GatewayUsageMethod, control.TransportSettings4.GatewayProfileUsageMethod });
+            Assert.Equal(new uint[] { 2, 1 }, new[] { control.TransportSettings4.GatewayUsageMethod, control.TransportSettings4.GatewayProfileUsageMethod });
             Assert.Equal("gw.example", control.TransportSettings4.GatewayHostname);
             Assert.Equal(5u, control.AdvancedSettings9.NetworkConnectionType);
-            Assert.Equal(0x0005, control.AdvancedSettings9.PerformanceFlags);
+            Assert.Equal(0x000A, control.AdvancedSettings9.PerformanceFlags);
             Assert.True(control.AdvancedSettings9.RedirectClipboard);
             Assert.False(control.AdvancedSettings9.RedirectDrives);
         }
 
         /// <summary>
-        /// Without a gateway the bypass changes nothing; unknown values fall back to their defaults.
+        /// Without a gateway the bypass changes nothing; unknown, short or partial values fall back to
+        /// their defaults; visual options not enabled are switched off.
         /// </summary>
         [Fact]
         public void DefaultsAndFallbacks()
@@ -88,11 +89,14 @@ namespace MideZa.Connectors.Tests
             });
 
             Assert.Equal(new[] { 1024, 600, 32 }, new[] { control.DesktopWidth, control.DesktopHeight, control.ColorDepth });
-            Assert.Equal(0u, control.TransportSettings4.GatewayProfileUsageMethod);
+            Assert.Equal(new uint[] { 0, 0 }, new[] { control.TransportSettings4.GatewayUsageMethod, control.TransportSettings4.GatewayProfileUsageMethod });
             Assert.Equal(6u, control.AdvancedSettings9.NetworkConnectionType);
-            Assert.Equal(0, control.AdvancedSettings9.PerformanceFlags);
+            Assert.Equal(0x000F, control.AdvancedSettings9.PerformanceFlags);
             Assert.Equal(FormWindowState.Maximized, control.Window.WindowState);
             Assert.Equal(FormBorderStyle.None, control.Window.FormBorderStyle);
+
+            var bare = Map(new Dictionary<string, object> { ["display"] = "1280", ["color"] = "24" });
+            Assert.Equal(new[] { 1280, 768, 32 }, new[] { bare.DesktopWidth, bare.DesktopHeight, bare.ColorDepth });
         }
     }
 }

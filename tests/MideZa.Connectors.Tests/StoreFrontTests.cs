@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using MideZa.Connectors.Services.Errors;
@@ -55,6 +56,29 @@ namespace MideZa.Connectors.Tests
             Assert.Contains("Process 'wfica' is running", output);
             Assert.Contains("Authenticating => Authenticated", output);
             Assert.Contains("Publishing => Completed", output);
+        }
+
+        /// <summary>
+        /// With no download folder or launch script given, both are in the user's Downloads folder. The
+        /// program runs on its own, so that the home folder can be set for it.
+        /// </summary>
+        [Fact]
+        public void LaunchDefaultsToTheUsersDownloadsFolder()
+        {
+            string downloads = Path.Combine(_downloads, "Downloads");
+            Directory.CreateDirectory(downloads);
+            Process.Start("ln", $"-s \"{ProgramRunner.RepositoryFile("stubs/LaunchIcaScript.sh")}\" \"{ProgramRunner.RepositoryFile("stubs/wfica")}\" \"{downloads}\"").WaitForExit();
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MideZa.Connectors.exe")}\" StoreFront /url {_server.StoreUrl} /protocol ExplicitForms " +
+                "/user jdoe /password Passw0rd /domain CORP /resource Notepad /timeout 10") { UseShellExecute = false };
+            start.EnvironmentVariables["HOME"] = _downloads;
+            start.EnvironmentVariables.Remove("ICA_DOWNLOAD_PATH");
+
+            using (var program = Process.Start(start))
+            {
+                program.WaitForExit();
+                Assert.Equal(0, program.ExitCode);
+            }
+            Assert.Single(Directory.GetFiles(downloads, "*.ica"));
         }
 
         [Fact]

@@ -370,7 +370,9 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             { 
                 _logger.Log($"Received HTTP status code is '{icaResponse.StatusCode}' with description '{icaResponse.StatusDescription}'");
                 // A non-OK status returns a default IcaXmlData, which falls to the default branch
-                // in DownloadContent and counts as a failed attempt instead of throwing.
+                // in DownloadContent and counts as a failed attempt instead of throwing; the unread
+                // response is closed so that its connection is free for the next attempt.
+                icaResponse.Close();
                 return new IcaXmlData();
             }
 

@@ -19,11 +19,11 @@ namespace MideZa.Connectors.Model.RDP.Helpers
 
             SetValue(v => { rdpClient.TransportSettings4.GatewayUsageMethod = (uint)v; }, Convert.ToInt32(settings.GateWayUsageMethod), 0);
             SetValue(v => { rdpClient.TransportSettings4.GatewayProfileUsageMethod = (uint)v; }, Convert.ToInt32(settings.GateWayProfileUsageMethod), 0);
-            // Bypassing local addresses replaces the profile usage method with 2, and only when a
-            // gateway is in use.
+            // Bypassing local addresses replaces the gateway usage method with 2 (use the gateway
+            // but bypass it for local addresses), and only when a gateway is in use.
             if (settings.GatewayBypassLocalAdresses && settings.GateWayUsageMethod)
             {
-                rdpClient.TransportSettings4.GatewayProfileUsageMethod = 2;
+                rdpClient.TransportSettings4.GatewayUsageMethod = 2;
             }
             SetValue(v => { rdpClient.TransportSettings4.GatewayHostname = v; }, settings.GateWay, string.Empty);
             SetValue(v => { rdpClient.TransportSettings4.GatewayDomain = v; }, settings.GateWayDomain, string.Empty);

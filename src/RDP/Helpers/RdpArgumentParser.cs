@@ -42,13 +42,12 @@ namespace MideZa.Connectors.Model.RDP.Helpers
             connectorSettings.Width = 1024;
 
             // The display option is read as width x height; for example, "1280x720" gives Width
-            // 1280 and Height 720. A part that fails to parse keeps its default, but a value with
-            // no 'x' throws IndexOutOfRangeException on dimensions[1].
+            // 1280 and Height 720. A part that is missing or fails to parse keeps its default.
             if (arguments.ContainsKey("display"))
             {
                 var dimensions = parser.GetValueFromSettings("display").Split('x');
                 int parsedHeight;
-                connectorSettings.Height = int.TryParse(dimensions[1], out parsedHeight) ? parsedHeight : connectorSettings.Height;
+                connectorSettings.Height = dimensions.Length > 1 && int.TryParse(dimensions[1], out parsedHeight) ? parsedHeight : connectorSettings.Height;
                 int parsedWidth;
                 connectorSettings.Width = int.TryParse(dimensions[0], out parsedWidth) ? parsedWidth : connectorSettings.Width;
             }
@@ -56,11 +55,10 @@ namespace MideZa.Connectors.Model.RDP.Helpers
             if (arguments.ContainsKey("color"))
             {
                 // The last three characters are stripped before parsing, so "24bit" gives 24; a
-                // non-numeric result falls back to 32, and a value shorter than three characters
-                // throws.
+                // value shorter than three characters or a non-numeric result falls back to 32.
                 var color = parser.GetValueFromSettings("color");
                 int parsedColor;
-                connectorSettings.ColorDepth = int.TryParse(color.Remove(color.Length - 3), out parsedColor) ? parsedColor : 32;
+                connectorSettings.ColorDepth = color.Length >= 3 && int.TryParse(color.Remove(color.Length - 3), out parsedColor) ? parsedColor : 32;
             }
 
             connectorSettings.MapClipBoard = parser.GetBoolValueFromString("mapclipboard");
@@ -72,16 +70,17 @@ namespace MideZa.Connectors.Model.RDP.Helpers
 
             var connectionValue = parser.GetValueFromSettings("connection");
             connectorSettings.ConnectionType = GetConnectionTypeInteger(connectionValue);
-            // Each enabled visual option ORs in its bit; for example, desktopbackground plus
-            // animations gives 0x0001 | 0x0004 = 0x0005.
+            // Font smoothing and desktop composition OR in their enable bits when enabled; the other
+            // options OR in their disable bits when not enabled. For example, only desktopbackground
+            // and animations enabled gives 0x0002 | 0x0008 = 0x000A.
             var performanceFlags = 0;
-            performanceFlags = parser.GetBoolValueFromString("desktopbackground") ? performanceFlags | 0x0001 : performanceFlags;
+            performanceFlags = parser.GetBoolValueFromString("desktopbackground") ? performanceFlags : performanceFlags | 0x0001;
             performanceFlags = parser.GetBoolValueFromString("fontsmoothing") ? performanceFlags | 0x0080 : performanceFlags;
             performanceFlags = parser.GetBoolValueFromString("desktopcomposition") ? performanceFlags | 0x0100 : performanceFlags;
-            performanceFlags = parser.GetBoolValueFromString("showdraggingcontent") ? performanceFlags | 0x0002 : performanceFlags;
-            performanceFlags = parser.GetBoolValueFromString("animations") ? performanceFlags | 0x0004 : performanceFlags;
+            performanceFlags = parser.GetBoolValueFromString("showdraggingcontent") ? performanceFlags : performanceFlags | 0x0002;
+            performanceFlags = parser.GetBoolValueFromString("animations") ? performanceFlags : performanceFlags | 0x0004;
             // Only the final assignment stores the accumulated flags into the settings.
-            performanceFlags = connectorSettings.PerformanceFlags =  parser.GetBoolValueFromString("visualstyles") ? performanceFlags | 0x0008 : performanceFlags;
+            performanceFlags = connectorSettings.PerformanceFlags =  parser.GetBoolValueFromString("visualstyles") ? performanceFlags : performanceFlags | 0x0008;
 
             return connectorSettings;
         }

@@ -55,10 +55,10 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
 
         /// <summary>
         /// The name may contain further "x:" steps (e.g. "result/x:ica"), so the "x" prefix must be
-        /// registered on the manager; returns null when no node matches.
+        /// registered on the manager; returns null when the node is null or no node matches.
         /// </summary>
         private static string GetNodeText(XmlNode node, string name, XmlNamespaceManager xmlNsMgr) =>
-            node.SelectSingleNode("./x:" + name, xmlNsMgr)?.InnerText;
+            node?.SelectSingleNode("./x:" + name, xmlNsMgr)?.InnerText;
 
         /// <summary>
         /// Matches direct children by qualified name only, so it ignores namespaces and returns the
@@ -151,8 +151,8 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
                     break;
                 case "retry":
                     result.Status = IcaStatus.Retry;
-                    // If the retry node is missing, GetNodeText receives null and throws before
-                    // the url check is reached.
+                    // If the retry node is missing, GetNodeText gives null and the url check
+                    // reports it.
                     XmlNode retryNode = launchNode.SelectSingleNode("./x:result/x:retry", xmlNsMgr);
                     var url = GetNodeText(retryNode, "url", xmlNsMgr);
 
@@ -315,9 +315,8 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
         public virtual ServiceToken ParseToken(string xmlData)
         {
             XmlDocument xmlDoc = GetXMLDoc(xmlData);
-            // Assumes the XML declaration is child 0 and the response element is child 1; a reply
-            // without a declaration shifts this index.
-            XmlNode reqTokenResponse = xmlDoc.ChildNodes[1];
+            // The response element is the document element, with or without an XML declaration.
+            XmlNode reqTokenResponse = xmlDoc.DocumentElement;
 
             string tokenValue = GetChildNodeText(reqTokenResponse, "token");
 

@@ -42,7 +42,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.OS
             Logger.Log("This is a Linux system, adapting launch behaviour..");
             // Default used when no Linux download path is configured; the same folder also holds
             // the default launch script.
-            string defaultDownloadPath = @"\home\" + Environment.UserName + @"\Downloads\";
+            string defaultDownloadPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
 
             SaveICAFile(icaFile, icaContent, settings.LinuxIcaDownloadPath, defaultDownloadPath);
 
