@@ -113,7 +113,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
                 // shorter token.
                 var authTokenShort = authToken.Substring(0, Math.Min(authToken.Length, 10)); // force not to trim beyond the end of the authtoken string
                 _logger.Log($"Getting resources again with the authentication token {authTokenShort}...");
-                urlResponse = _webHelper.SendRequestGet(resourceUrl, _settings.Timeout, "application/vnd.citrix.resources+xml", authToken);
+                urlResponse = _webHelper.SendRequestGet(resourceUrl, _settings.Timeout, ContentType.AppResources, authToken);
             }
             // Reached either with the first response or with the one retried using the token. Only
             // 200 counts as authenticated.
@@ -161,7 +161,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             var tokenResponse = _webHelper.SendRequestPost(authHeader.Location, 
                 data, 
                 null, 
-                "application/vnd.citrix.requesttoken+xml", 
+                ContentType.AppRequestToken, 
                 null);
 
             // A null token response is taken as the Linux case: the OS helper is switched, and
@@ -184,7 +184,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
                 tokenResponse = _webHelper.SendRequestPost(authHeader.Location,
                     data,
                     temporaryToken,
-                    "application/vnd.citrix.requesttoken+xml",
+                    ContentType.AppRequestToken,
                     null);
                 
                 if (tokenResponse == null)
@@ -230,7 +230,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             
             _logger.Log($"Using protocol '{activeProtocolName}' and URL '{activeProtocolUrl}' to get the token");
 
-            var protocolResponse = _webHelper.SendRequestPost(activeProtocolUrl, data, null, "application/vnd.citrix.requesttoken+xml", null);
+            var protocolResponse = _webHelper.SendRequestPost(activeProtocolUrl, data, null, ContentType.AppRequestToken, null);
             if (protocolResponse == null) //..probably there was no connection (Exception), other response codes can be acceptable.
             {
                 throw _errorHandler.ThrowError(ResultCode.DataReceivingError, "web response by active protocol");
@@ -246,7 +246,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             var contentType = protocolResponse.ContentType;
             // StartsWith is used so that parameters after the media type, such as a charset, are
             // still accepted.
-            if (!contentType.StartsWith("application/vnd.citrix.authenticateresponse-1+xml"))
+            if (!contentType.StartsWith(ContentType.AppAuthResponse))
             {
                 throw _errorHandler.ThrowError(ResultCode.UnexpectedValueError, contentType, "expected contentType value");
             }
@@ -269,7 +269,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             var authenticationResponse = _webHelper.SendRequestPost(siteRoot + postBack,
                 data, 
                 null, 
-                "application/x-www-form-urlencoded", 
+                ContentType.AppForm, 
                 null);
 
             if (authenticationResponse == null)
@@ -282,14 +282,14 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
 
             // Receiving the authentication form again means the credentials were rejected, so this
             // is reported as an authentication error and not as an unexpected content type.
-            if (contentTypeAttempt2.StartsWith("application/vnd.citrix.authenticateresponse-1+xml")) // to be precise - AuthenticationResponseV1 - xml
+            if (contentTypeAttempt2.StartsWith(ContentType.AppAuthResponse)) // to be precise - AuthenticationResponseV1 - xml
             {
                 throw _errorHandler.ThrowError(ResultCode.AuthenticationError);
             }
 
-            if (!contentTypeAttempt2.StartsWith("application/vnd.citrix.requesttokenresponse+xml"))
+            if (!contentTypeAttempt2.StartsWith(ContentType.AppRequestTokenResponse))
             {
-                throw _errorHandler.ThrowError(ResultCode.UnexpectedValueError, contentTypeAttempt2, $"authentication response. Expected: '{"application/vnd.citrix.requesttokenresponse+xml"}'");
+                throw _errorHandler.ThrowError(ResultCode.UnexpectedValueError, contentTypeAttempt2, $"authentication response. Expected: '{ContentType.AppRequestTokenResponse}'");
             }
 
             _logger.Log("Authentication OK, getting data");
@@ -332,8 +332,8 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
                 var icaResponse = _webHelper.SendRequestPost(icaAddress, 
                     content, 
                     authToken, 
-                    "application/vnd.citrix.launchparams+xml", 
-                    "application/vnd.citrix.launchdata+xml");
+                    ContentType.AppLaunchParams, 
+                    ContentType.AppLaunchData);
 
                 if (icaResponse == null )
                 {
@@ -447,7 +447,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
                 ? "1"
                 : "0";
 
-            _logger.Log($"Inserting line {"ConnectionBar="}{disableSeamlessMode} in ICA content (disableseamless)");
+            _logger.Log($"Inserting line ConnectionBar={disableSeamlessMode} in ICA content (disableseamless)");
             icaContent = InsertLineIntoICAFileUnderAppSettings(icaContent, "ConnectionBar=", value);
             return icaContent;
         }

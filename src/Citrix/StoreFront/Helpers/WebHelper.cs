@@ -145,7 +145,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
         /// <param name="tmpToken">Token Template</param>
         /// <param name="contentType">Content-Format of the request</param>
         /// <param name="accept">Required response format</param>
-        public virtual HttpWebResponse SendRequestPost(string url, byte[] data, string tmpToken = null, string contentType = "application/vnd.citrix.requesttoken+xml", string accept = null)
+        public virtual HttpWebResponse SendRequestPost(string url, byte[] data, string tmpToken = null, string contentType = ContentType.AppRequestToken, string accept = null)
         {
             _logger.Log($"Sending POST request to url '{url}'. The message's length is {data.Length} bytes.");
 
@@ -163,7 +163,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
                 // write.
                 request.ContentLength = data.Length;
                 // Default accepts token replies, plain XML and authentication replies.
-                request.Accept = accept ?? $"{"application/vnd.citrix.requesttokenresponse+xml"}, text/xml, {"application/vnd.citrix.authenticateresponse-1+xml"}";
+                request.Accept = accept ?? $"{ContentType.AppRequestTokenResponse}, text/xml, {ContentType.AppAuthResponse}";
 
                 if (tmpToken != null)
                 {
