@@ -45,24 +45,24 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             arguments = new Dictionary<string, object>(arguments, StringComparer.InvariantCultureIgnoreCase);
 
             var defaultValues = new Settings();
-            var parserSettingValue = _settingsValueParserFactory.Create(arguments);
+            var settingsValueParser = _settingsValueParserFactory.Create(arguments);
 
             var settings = new Settings
             {
-                Timeout = parserSettingValue.GetIntegerValueFromSettings("timeout") * 1000?? defaultValues.Timeout,
+                Timeout = settingsValueParser.GetIntegerValueFromSettings("timeout") * 1000?? defaultValues.Timeout,
                 DisplayProtocols = arguments.ContainsKey("getprotocols"),
                 DisplayResources = arguments.ContainsKey("getresources"),
-                Protocol = parserSettingValue.GetValueFromSettings("protocol", defaultValues.Protocol),
-                User = parserSettingValue.GetValueFromSettings("user", defaultValues.User),
-                Password = parserSettingValue.GetValueFromSettings("password", defaultValues.Password),
-                Domain = parserSettingValue.GetValueFromSettings("domain", defaultValues.Domain),
-                Url = parserSettingValue.GetValueFromSettings("url", defaultValues.Url),
-                Resource = parserSettingValue.GetValueFromSettings("resource", defaultValues.Resource),
-                Proxy = parserSettingValue.GetValueFromSettings("proxy", defaultValues.Proxy),
-                ProxyPort = parserSettingValue.GetIntegerValueFromSettings("proxyport") ?? defaultValues.ProxyPort,
+                Protocol = settingsValueParser.GetValueFromSettings("protocol", defaultValues.Protocol),
+                User = settingsValueParser.GetValueFromSettings("user", defaultValues.User),
+                Password = settingsValueParser.GetValueFromSettings("password", defaultValues.Password),
+                Domain = settingsValueParser.GetValueFromSettings("domain", defaultValues.Domain),
+                Url = settingsValueParser.GetValueFromSettings("url", defaultValues.Url),
+                Resource = settingsValueParser.GetValueFromSettings("resource", defaultValues.Resource),
+                Proxy = settingsValueParser.GetValueFromSettings("proxy", defaultValues.Proxy),
+                ProxyPort = settingsValueParser.GetIntegerValueFromSettings("proxyport") ?? defaultValues.ProxyPort,
                 NoProxy = arguments.ContainsKey("noproxy"),
-                LinuxLaunchIcaScriptPath= parserSettingValue.GetValueFromSettings("linuxicascriptpath", defaultValues.LinuxLaunchIcaScriptPath),
-                LinuxIcaDownloadPath = parserSettingValue.GetValueFromSettings("linuxicadownloadpath", defaultValues.LinuxIcaDownloadPath),
+                LinuxLaunchIcaScriptPath= settingsValueParser.GetValueFromSettings("linuxicascriptpath", defaultValues.LinuxLaunchIcaScriptPath),
+                LinuxIcaDownloadPath = settingsValueParser.GetValueFromSettings("linuxicadownloadpath", defaultValues.LinuxIcaDownloadPath),
                 ConnectorParameters = GetRenameMap()
                     .Where(x => arguments.ContainsKey(x.Key))
                     .ToDictionary(x => x.Value, x => arguments[x.Key].ToString())

@@ -430,12 +430,12 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
         {
             // Key matching is exact and case-sensitive. When the key is absent the content is
             // returned unchanged.
-            var disableSeamlessMode = _settings.ConnectorParameters
+            var seamlessMode = _settings.ConnectorParameters
                 .Where(x => x.Key == "seamlessmode")
                 .Select(x => x.Value)
                 .FirstOrDefault();
 
-            if (disableSeamlessMode == null)
+            if (seamlessMode == null)
             {
                 return icaContent;
             }
@@ -443,11 +443,11 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             // The ConnectionBar value is the inverse of the seamlessmode setting: "0" or "false"
             // gives "1", and anything else gives "0". The logged value is the raw setting, not the
             // value written.
-            var value = disableSeamlessMode == "0" || disableSeamlessMode.ToLower() == "false"
+            var value = seamlessMode == "0" || seamlessMode.ToLower() == "false"
                 ? "1"
                 : "0";
 
-            _logger.Log($"Inserting line ConnectionBar={disableSeamlessMode} in ICA content (disableseamless)");
+            _logger.Log($"Inserting line ConnectionBar={seamlessMode} in ICA content (disableseamless)");
             icaContent = InsertLineIntoICAFileUnderAppSettings(icaContent, "ConnectionBar=", value);
             return icaContent;
         }

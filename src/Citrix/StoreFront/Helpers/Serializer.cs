@@ -84,23 +84,23 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
                 // Null when COMPUTERNAME is unset; the element is then written empty.
                 xmlDataWriter.WriteElementString("clientName", Environment.GetEnvironmentVariable("COMPUTERNAME"));
 
-                foreach (var cnn in settings.ConnectorParameters)
+                foreach (var parameter in settings.ConnectorParameters)
                 {
                     // displayAbsoluteセクションを処理するための追加
                     // displayAbsoluteの場合は解像度なので分析して<width><height>に格納する
-                    if (cnn.Key == "displayAbsolute")
+                    if (parameter.Key == "displayAbsolute")
                     {
                         // Resolution must be exactly two parts, e.g. "1024x768" gives width 1024
                         // and height 768; "1024" or "1x2x3" throws. The parts are not checked to
                         // be numbers.
-                        var val=cnn.Value.Split('x');
-                        if (val.Length != 2)
+                        var dimensions=parameter.Value.Split('x');
+                        if (dimensions.Length != 2)
                         {
-                            throw _errorHandler.ThrowError(ResultCode.BadFormat, cnn.Value, cnn.Key);
+                            throw _errorHandler.ThrowError(ResultCode.BadFormat, parameter.Value, parameter.Key);
                         }
-                        xmlDataWriter.WriteStartElement(cnn.Key);
-                        xmlDataWriter.WriteElementString("width", val[0]);
-                        xmlDataWriter.WriteElementString("height", val[1]);
+                        xmlDataWriter.WriteStartElement(parameter.Key);
+                        xmlDataWriter.WriteElementString("width", dimensions[0]);
+                        xmlDataWriter.WriteElementString("height", dimensions[1]);
                         xmlDataWriter.WriteEndElement();
 
                     }
@@ -108,7 +108,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
                     {
                         // Each key becomes an element name, so keys must be valid XML names or the
                         // writer throws.
-                        xmlDataWriter.WriteElementString(cnn.Key, cnn.Value);
+                        xmlDataWriter.WriteElementString(parameter.Key, parameter.Value);
                     }
                 }
             });

@@ -43,9 +43,9 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.OS
             Logger.Log("Reading protocols data...");
             // On Windows, the available protocols come from the server response body instead of a
             // fixed map.
-            string json = _webHelper.ReadDataFromStream(response);
+            string xml = _webHelper.ReadDataFromStream(response);
             Logger.Log("Parsing protocols data...");
-            return _dataParser.ParseProtocols(json);
+            return _dataParser.ParseProtocols(xml);
         }
     }
 }

@@ -25,10 +25,10 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Repositories
             string requestUri = header.ServiceRootHint;
             SaveService(header, requestUri);
 
-            string responseAbsoultePath = responseUri.AbsolutePath;
+            string responseAbsolutePath = responseUri.AbsolutePath;
             string responseAbsoluteUri = responseUri.AbsoluteUri;
 
-            bool isAbsoluteRedirect = (requestUri.EndsWith(responseAbsoultePath, StringComparison.InvariantCultureIgnoreCase) ||
+            bool isAbsoluteRedirect = (requestUri.EndsWith(responseAbsolutePath, StringComparison.InvariantCultureIgnoreCase) ||
                 responseAbsoluteUri.StartsWith(requestUri, StringComparison.InvariantCultureIgnoreCase));
 
             // The header is also stored under the response address so that lookups by the
