@@ -47,7 +47,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             var defaultValues = new Settings();
             var settingsValueParser = _settingsValueParserFactory.Create(arguments);
 
-            var settings = new Settings
+            return new Settings
             {
                 Timeout = settingsValueParser.GetIntegerValueFromSettings("timeout") * 1000?? defaultValues.Timeout,
                 DisplayProtocols = arguments.ContainsKey("getprotocols"),
@@ -67,8 +67,6 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
                     .Where(x => arguments.ContainsKey(x.Key))
                     .ToDictionary(x => x.Value, x => arguments[x.Key].ToString())
             };
-
-            return settings;
         }
     }
 }

@@ -117,10 +117,9 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             }
             // Reached either with the first response or with the one retried using the token. Only
             // 200 counts as authenticated.
-            var urlResponseStatusCode = urlResponse.StatusCode;
             if (urlResponse.StatusCode != HttpStatusCode.OK)
             {
-                throw _errorHandler.ThrowError(ResultCode.WrongResponseError, urlResponseStatusCode);
+                throw _errorHandler.ThrowError(ResultCode.WrongResponseError, urlResponse.StatusCode);
             }
 
             OnAuthenticated(); // we are authenticated nicely end logged in and everything
@@ -260,8 +259,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
             }
 
             AddCredentialsFromSettings(formsData);
-            var dataContent = ConstructFormData(formsData);
-            data = Encoding.UTF8.GetBytes(dataContent);
+            data = Encoding.UTF8.GetBytes(ConstructFormData(formsData));
 
             _logger.Log("Authenticating user credentials");
             var responseUri = protocolResponse.ResponseUri;
@@ -448,8 +446,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront
                 : "0";
 
             _logger.Log($"Inserting line ConnectionBar={seamlessMode} in ICA content (disableseamless)");
-            icaContent = InsertLineIntoICAFileUnderAppSettings(icaContent, "ConnectionBar=", value);
-            return icaContent;
+            return InsertLineIntoICAFileUnderAppSettings(icaContent, "ConnectionBar=", value);
         }
 
         /// <summary>

@@ -68,8 +68,7 @@ namespace MideZa.Connectors.Model.RDP.Helpers
             connectorSettings.MapSmartCards = parser.GetBoolValueFromString("mapsmartcards");
             connectorSettings.MapPnPDevices = parser.GetBoolValueFromString("mappnpdevices");
 
-            var connectionValue = parser.GetValueFromSettings("connection");
-            connectorSettings.ConnectionType = GetConnectionTypeInteger(connectionValue);
+            connectorSettings.ConnectionType = GetConnectionTypeInteger(parser.GetValueFromSettings("connection"));
             // Font smoothing and desktop composition OR in their enable bits when enabled; the other
             // options OR in their disable bits when not enabled. For example, only desktopbackground
             // and animations enabled gives 0x0002 | 0x0008 = 0x000A.
@@ -80,7 +79,7 @@ namespace MideZa.Connectors.Model.RDP.Helpers
             performanceFlags = parser.GetBoolValueFromString("showdraggingcontent") ? performanceFlags : performanceFlags | 0x0002;
             performanceFlags = parser.GetBoolValueFromString("animations") ? performanceFlags : performanceFlags | 0x0004;
             // Only the final assignment stores the accumulated flags into the settings.
-            performanceFlags = connectorSettings.PerformanceFlags =  parser.GetBoolValueFromString("visualstyles") ? performanceFlags : performanceFlags | 0x0008;
+            connectorSettings.PerformanceFlags = parser.GetBoolValueFromString("visualstyles") ? performanceFlags : performanceFlags | 0x0008;
 
             return connectorSettings;
         }

@@ -5,7 +5,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Entities
     /// </summary>
     public class AuthHeader
     {
-        #region Methods
+        #region Fields and Properties
 
         public string Realm { get; set; }
 

@@ -287,17 +287,12 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
                     continue;
                 }
 
-                var id = GetChildNodeText(node, "id");
-                var title = GetChildNodeText(node, "title");
-                
-                var item = new AvailableResource
+                result.Add(new AvailableResource
                 {
                     ICAAddress = launchICA,
-                    ID = id,
-                    Title = title
-                };
-
-                result.Add(item);
+                    ID = GetChildNodeText(node, "id"),
+                    Title = GetChildNodeText(node, "title")
+                });
             }
 
             // Must run after the list is complete, because numbering depends on all resources with
@@ -323,7 +318,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
             if (tokenValue == null)
             {
                 throw _errorHandler.ThrowError(ResultCode.StoreDataError, "token", xmlData);
-            };
+            }
 
             string appValue = GetChildNodeText(reqTokenResponse, "for-service");
             if (appValue == null)
@@ -404,7 +399,7 @@ namespace MideZa.Connectors.Model.Citrix.StoreFront.Helpers
             return result;
         }
 
-        #endregion Methods
+        #endregion
 
         #endregion
     }
